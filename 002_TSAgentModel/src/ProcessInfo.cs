@@ -1,0 +1,32 @@
+using System;
+
+namespace TSAgentModel
+{
+    /// <summary>
+    /// Managed copy of a driver process table entry, without the list link and buffer fields.
+    /// </summary>
+    public class ProcessInfo
+    {
+        public UInt64 processId { get; set; }
+        public int sessionId { get; set; }
+        public Boolean isActive { get; set; }
+        public int openTcpPortCount { get; set; }
+        public int openUdpPortCount { get; set; }
+        public Boolean inUse { get; set; }
+
+        public ProcessInfo()
+        {
+           
+        }
+
+        public ProcessInfo(PROCESS_TABLE proccessInfoNode)
+        {
+            this.processId = proccessInfoNode.processId;
+            this.sessionId = proccessInfoNode.sessionId;
+            this.isActive = proccessInfoNode.isActive;
+            this.openTcpPortCount = proccessInfoNode.openTcpPortCount;
+            this.openUdpPortCount = proccessInfoNode.openUdpPortCount;
+            this.inUse = proccessInfoNode.inUse;
+        }
+    }
+}

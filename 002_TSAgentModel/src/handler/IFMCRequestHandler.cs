@@ -1,0 +1,10 @@
+using System.Net;
+
+namespace TSAgentModel.handler
+{
+    public interface IFMCRequestHandler
+    {
+        HttpWebRequest GetRequest(string URI);
+        HttpWebResponse GetResponse(HttpWebRequest Request, string data);
+    }
+}

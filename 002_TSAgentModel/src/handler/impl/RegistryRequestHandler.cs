@@ -1,0 +1,17 @@
+using Microsoft.Win32;
+
+namespace TSAgentModel.handler.impl
+{
+    public class RegistryRequestHandler : IRegistryRequestHandler
+    {
+        public void SetRegistry(RegistryKey RegistryKey, string KeyName, object ValueName)
+        {
+            RegistryKey.SetValue(KeyName, ValueName);
+        }
+
+        public object GetRegistry(string KeyName, string ValueName, object DefaultVallue)
+        {
+            return Registry.GetValue(KeyName, ValueName, DefaultVallue);
+        }
+    }
+}

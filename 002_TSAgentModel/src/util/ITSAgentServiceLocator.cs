@@ -1,0 +1,7 @@
+namespace TSAgentModel.util
+{
+    public interface ITSAgentServiceLocator
+    {
+        T GetService<T>();
+    }
+}
