@@ -14,6 +14,12 @@ namespace TSAgentModel
         removeAllSessions,          //    9
         querySessions,              //    A
         queryDriverDump,            //    B
-        handleIPChange              //    C
+        handleIPChange,             //    C
+        ADDRANGE = addSession,
+        REMOVERANGE = removeSession,
+        CLEANALL = removeAllSessions,
+        QUERYSESSIONS = querySessions,
+        EXPORT = queryDriverDump,
+        SYNCIP = handleIPChange
     };
 }

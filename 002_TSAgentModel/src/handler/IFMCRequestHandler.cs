@@ -5,6 +5,6 @@ namespace TSAgentModel.handler
     public interface IFMCRequestHandler
     {
         HttpWebRequest GetRequest(string URI);
-        HttpWebResponse GetResponse(HttpWebRequest Request, string data);
+        HttpWebResponse GetResponse(HttpWebRequest Request, string data = null);
     }
 }

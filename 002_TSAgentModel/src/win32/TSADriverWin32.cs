@@ -13,7 +13,7 @@ namespace TSAgentModel.win32
         public const uint INVALID_COMMAND = 0x80000004;
         public const uint COMMAND_NOT_IMPLEMENTED = 0x80000005;
 
-        public const int INVALID_HANDLE_VALUE = -1;
+        public static readonly IntPtr INVALID_HANDLE_VALUE = new IntPtr(-1);
         public const int NULL = 0;
         public const int ERROR_SUCCESS = 0;
 
@@ -27,9 +27,11 @@ namespace TSAgentModel.win32
         public const int METHOD_NEITHER = 3;
 
         public const int FILE_ANY_ACCESS = 0;
+        public const int FILE_SPECIAL_ACCESS = FILE_ANY_ACCESS;
         public const int FILE_DEVICE_VIRTUAL_DISK = 0x00000024;
         public static readonly Guid KLD_SECURITY_KEY = new Guid("00000000-0000-0000-0000-000000000000");
         public const string KLD_PATH = "\\\\.\\SvDDProxy";
+        public const string SVDDPROXY_PATH = KLD_PATH;
         public const uint CTLCODE = 0xDAF52480;
 
         [DllImport("kernel32.dll", EntryPoint = "CreateFile", CharSet = CharSet.Auto, SetLastError = true)]
