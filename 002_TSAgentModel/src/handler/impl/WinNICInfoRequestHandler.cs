@@ -22,7 +22,7 @@ namespace TSAgentModel.handler.impl
                     {
                         if (!IPAddress.IsLoopback(ip.Address) && !ip.Address.IsIPv6LinkLocal)
                         {
-                            if (ip.DuplicateAddressDetectionState == DuplicateAddressDetectionState.Preferred)
+                            if (IsPreferred(ip))
                             {
                                 if (!string.IsNullOrEmpty(ip.Address.ToString()))
                                 {
@@ -43,6 +43,22 @@ namespace TSAgentModel.handler.impl
                 }
             }
             return null;
+        }
+
+        /// <summary>
+        /// Mono does not implement DuplicateAddressDetectionState and throws; an address is then
+        /// taken as usable.
+        /// </summary>
+        private static bool IsPreferred(UnicastIPAddressInformation ip)
+        {
+            try
+            {
+                return ip.DuplicateAddressDetectionState == DuplicateAddressDetectionState.Preferred;
+            }
+            catch (NotImplementedException)
+            {
+                return true;
+            }
         }
 
         public Dictionary<string, string> GetNICNamesList()
