@@ -92,11 +92,12 @@ namespace serverapp
             this.colUserDomainName = new System.Windows.Forms.DataGridViewTextBoxColumn();
             this.colStartPort = new System.Windows.Forms.DataGridViewTextBoxColumn();
             this.colEndPort = new System.Windows.Forms.DataGridViewTextBoxColumn();
-            this.colStatus = new System.Windows.Forms.DataGridViewTextBoxColumn();
-            this.colRESTAPIServerID = new System.Windows.Forms.DataGridViewTextBoxColumn();
-            this.colConnectionStatus = new System.Windows.Forms.DataGridViewTextBoxColumn();
             this.TCPPortsUsage = new System.Windows.Forms.DataGridViewTextBoxColumn();
             this.UDPPortsUsage = new System.Windows.Forms.DataGridViewTextBoxColumn();
+            this.colStatus = new System.Windows.Forms.DataGridViewTextBoxColumn();
+            this.colRESTAPIServerID = new System.Windows.Forms.DataGridViewTextBoxColumn();
+            this.colSourceIpAddress = new System.Windows.Forms.DataGridViewTextBoxColumn();
+            this.colConnectionStatus = new System.Windows.Forms.DataGridViewTextBoxColumn();
             this.errorProvider = new System.Windows.Forms.ErrorProvider(this.components);
             this.toolTip = new System.Windows.Forms.ToolTip(this.components);
             this.folderBrowserDialog = new System.Windows.Forms.FolderBrowserDialog();
@@ -568,11 +569,12 @@ namespace serverapp
             this.colUserDomainName,
             this.colStartPort,
             this.colEndPort,
+            this.TCPPortsUsage,
+            this.UDPPortsUsage,
             this.colStatus,
             this.colRESTAPIServerID,
-            this.colConnectionStatus,
-            this.TCPPortsUsage,
-            this.UDPPortsUsage});
+            this.colSourceIpAddress,
+            this.colConnectionStatus});
             this.dgvMonitor.Location = new System.Drawing.Point(650, 42);
             this.dgvMonitor.Name = "dgvMonitor";
             this.dgvMonitor.Size = new System.Drawing.Size(620, 340);
@@ -607,7 +609,7 @@ namespace serverapp
             this.colUsername.HeaderText = "User name";
             this.colUsername.Name = "colUsername";
             this.colUsername.ReadOnly = true;
-            this.colUsername.Width = 90;
+            this.colUsername.Width = 80;
             // 
             // colUserDomainName
             // 
@@ -623,7 +625,7 @@ namespace serverapp
             this.colStartPort.HeaderText = "Start port";
             this.colStartPort.Name = "colStartPort";
             this.colStartPort.ReadOnly = true;
-            this.colStartPort.Width = 65;
+            this.colStartPort.Width = 60;
             // 
             // colEndPort
             // 
@@ -631,7 +633,23 @@ namespace serverapp
             this.colEndPort.HeaderText = "End port";
             this.colEndPort.Name = "colEndPort";
             this.colEndPort.ReadOnly = true;
-            this.colEndPort.Width = 65;
+            this.colEndPort.Width = 60;
+            // 
+            // TCPPortsUsage
+            // 
+            this.TCPPortsUsage.DataPropertyName = "TCPPortsUsage";
+            this.TCPPortsUsage.HeaderText = "TCP used %";
+            this.TCPPortsUsage.Name = "TCPPortsUsage";
+            this.TCPPortsUsage.ReadOnly = true;
+            this.TCPPortsUsage.Width = 70;
+            // 
+            // UDPPortsUsage
+            // 
+            this.UDPPortsUsage.DataPropertyName = "UDPPortsUsage";
+            this.UDPPortsUsage.HeaderText = "UDP used %";
+            this.UDPPortsUsage.Name = "UDPPortsUsage";
+            this.UDPPortsUsage.ReadOnly = true;
+            this.UDPPortsUsage.Width = 70;
             // 
             // colStatus
             // 
@@ -647,7 +665,15 @@ namespace serverapp
             this.colRESTAPIServerID.HeaderText = "Server";
             this.colRESTAPIServerID.Name = "colRESTAPIServerID";
             this.colRESTAPIServerID.ReadOnly = true;
-            this.colRESTAPIServerID.Width = 90;
+            this.colRESTAPIServerID.Width = 80;
+            // 
+            // colSourceIpAddress
+            // 
+            this.colSourceIpAddress.DataPropertyName = "SourceIpAddress";
+            this.colSourceIpAddress.HeaderText = "Source address";
+            this.colSourceIpAddress.Name = "colSourceIpAddress";
+            this.colSourceIpAddress.ReadOnly = true;
+            this.colSourceIpAddress.Width = 90;
             // 
             // colConnectionStatus
             // 
@@ -655,23 +681,7 @@ namespace serverapp
             this.colConnectionStatus.HeaderText = "Binding";
             this.colConnectionStatus.Name = "colConnectionStatus";
             this.colConnectionStatus.ReadOnly = true;
-            this.colConnectionStatus.Width = 70;
-            // 
-            // TCPPortsUsage
-            // 
-            this.TCPPortsUsage.DataPropertyName = "TCPPortsUsage";
-            this.TCPPortsUsage.HeaderText = "TCP ports used (%)";
-            this.TCPPortsUsage.Name = "TCPPortsUsage";
-            this.TCPPortsUsage.ReadOnly = true;
-            this.TCPPortsUsage.Width = 80;
-            // 
-            // UDPPortsUsage
-            // 
-            this.UDPPortsUsage.DataPropertyName = "UDPPortsUsage";
-            this.UDPPortsUsage.HeaderText = "UDP ports used (%)";
-            this.UDPPortsUsage.Name = "UDPPortsUsage";
-            this.UDPPortsUsage.ReadOnly = true;
-            this.UDPPortsUsage.Width = 80;
+            this.colConnectionStatus.Width = 60;
             // 
             // errorProvider
             // 
@@ -817,11 +827,12 @@ namespace serverapp
         private System.Windows.Forms.DataGridViewTextBoxColumn colUserDomainName;
         private System.Windows.Forms.DataGridViewTextBoxColumn colStartPort;
         private System.Windows.Forms.DataGridViewTextBoxColumn colEndPort;
-        private System.Windows.Forms.DataGridViewTextBoxColumn colStatus;
-        private System.Windows.Forms.DataGridViewTextBoxColumn colRESTAPIServerID;
-        private System.Windows.Forms.DataGridViewTextBoxColumn colConnectionStatus;
         private System.Windows.Forms.DataGridViewTextBoxColumn TCPPortsUsage;
         private System.Windows.Forms.DataGridViewTextBoxColumn UDPPortsUsage;
+        private System.Windows.Forms.DataGridViewTextBoxColumn colStatus;
+        private System.Windows.Forms.DataGridViewTextBoxColumn colRESTAPIServerID;
+        private System.Windows.Forms.DataGridViewTextBoxColumn colSourceIpAddress;
+        private System.Windows.Forms.DataGridViewTextBoxColumn colConnectionStatus;
         private System.Windows.Forms.ErrorProvider errorProvider;
         private System.Windows.Forms.ToolTip toolTip;
         private System.Windows.Forms.FolderBrowserDialog folderBrowserDialog;
