@@ -4,7 +4,11 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using TSAgentModel;
+using TSAgentModel.handler;
+using TSAgentModel.handler.impl;
 using TSAgentModel.util;
+using TSAgentModel.win32;
+using TSAgentService;
 using TSAgentService.manager.impl;
 using TSAgentService.util;
 using Xunit;
@@ -40,11 +44,12 @@ namespace TSAgent.Tests
             }
             TSAgentData = new TSAgentData
             {
+                TSAgentLogger = new TSAgentLogger(new EventLog(TSAConstants.LOG_NAME) { Source = TSAConstants.TSAgent }),
                 TSAgentServiceConfiguration = new TSAgentServiceConfiguration { MaxUsers = 2 },
                 TSAgentDataStructure = new List<TSAgentUserSessionInfo>()
             };
             var Locator = new TSAgentServiceLocator();
-            Locator.AddService(new TSAgentLogger(new EventLog(TSAConstants.LOG_NAME) { Source = TSAConstants.TSAgent }));
+            Locator.AddService((TSAgentLogger)TSAgentData.TSAgentLogger);
             Locator.AddService(TSAgentData);
             KLDManager = new KLDManager(Locator);
             KLDManager.Connect();
@@ -131,6 +136,53 @@ namespace TSAgent.Tests
             Assert.Equal("9090 ::1", $"{Dump.ExplicitPorts.UDPIPv6.Single().portNumber} {Dump.ExplicitPorts.UDPIPv6[0].ipAddress}");
             Assert.Empty(Dump.ExplicitPorts.TCPIPv6);
             Assert.Empty(Dump.ExplicitPorts.UDPIPv4);
+        }
+
+        [Fact]
+        public void AFailedDriverOpenIsTriedAgainOnTheNextCall()
+        {
+            var Manager = new KLDManager(TSAgentData, new DriverHandler { FailedOpens = 1 });
+            var Alice = new TSAgentUserSessionInfo(3, 5000, 5004);
+
+            Assert.Throws<FatalTSAException>(() => Manager.CreatePortRange(Alice));
+            Assert.Equal(TSADataStructureStatus.SYNC_FAILED, Alice.KLDStatus);
+            Manager.CreatePortRange(Alice);
+
+            Assert.Equal(TSADataStructureStatus.SYNC_SUCCESS, Alice.KLDStatus);
+            Assert.Equal(new[] { "3 5000-5004 2/1" }, DriverRows());
+        }
+
+        /// <summary>The driver handler as the service has it, with its first opens failing as
+        /// while the driver is not loaded yet.</summary>
+        private class DriverHandler : IKLDRequestHandler
+        {
+            private readonly KLDRequestHandler Driver = new KLDRequestHandler();
+            public int FailedOpens;
+
+            public IntPtr CreateFile(string filename)
+            {
+                return FailedOpens-- > 0 ? TSADriverWin32.INVALID_HANDLE_VALUE : Driver.CreateFile(filename);
+            }
+
+            public bool DeviceIoControl(IntPtr device, uint ctlcode, ref IOCTLDATA inbuffer, int inbuffersize, out IOCTLDATA outbuffer, int outbufferSize, out int pBytesReturned, IntPtr overlapped)
+            {
+                return Driver.DeviceIoControl(device, ctlcode, ref inbuffer, inbuffersize, out outbuffer, outbufferSize, out pBytesReturned, overlapped);
+            }
+
+            public bool DeviceIoControl(IntPtr device, uint ctlcode, ref IOCTLDATA inbuffer, int inbuffersize, IntPtr outbuffer, int outbufferSize, out int pBytesReturned, IntPtr overlapped)
+            {
+                return Driver.DeviceIoControl(device, ctlcode, ref inbuffer, inbuffersize, outbuffer, outbufferSize, out pBytesReturned, overlapped);
+            }
+
+            public int CTL_CODE(int DeviceType, int Function, int Method, int Access)
+            {
+                return Driver.CTL_CODE(DeviceType, Function, Method, Access);
+            }
+
+            public void CloseHandle(IntPtr hdl)
+            {
+                Driver.CloseHandle(hdl);
+            }
         }
     }
 }

@@ -147,5 +147,22 @@ namespace TSAgent.Tests
             Assert.Equal(TSADataStructureStatus.CONNECTED, FMC.GetStatus());
             Assert.Equal("B1", Session.FMCURLs.Single().UserBindingURL);
         }
+
+        [Fact]
+        public void AFailedTokenRenewalEndsTheRequestAndStartsAReconnect()
+        {
+            StartServer();
+            FMC.Password = "wrong";
+            TSAgentUserSessionInfo Session = TSAgentData.TSAgentDataStructure[0];
+
+            Assert.True(System.Threading.Tasks.Task.Run(() => FMCManager.CreatePortRange(Session)).Wait(10000));
+            Assert.Equal(TSAConstants.PENDING, Session.FMCURLs.Single().UserBindingStatus);
+            FMC.Password = "pw";
+
+            Assert.True(SpinWait.SpinUntil(() => { lock (Requests) { return Requests.Contains("POST useridentity T1"); } }, 15000));
+            Assert.Equal(TSADataStructureStatus.CONNECTED, FMC.GetStatus());
+            // The request is sent again once after the renewal, beside the reconnect's logins.
+            lock (Requests) { Assert.Equal(2, Requests.Count(x => x == "POST useridentity stale")); }
+        }
     }
 }

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Security;
+using System.Runtime.CompilerServices;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
@@ -221,7 +222,8 @@ namespace TSAgentService.manager.impl
         /// <param name="FMC">The fmc.</param>
         /// <param name="Action">The action.</param>
         /// <param name="data">The data.</param>
-        private HttpWebResponse ExecuteRequest(String URI, FMCInfo FMC, String Action, String data)
+        /// <param name="TokenRenewed">True when the request is sent again after a token renewal.</param>
+        private HttpWebResponse ExecuteRequest(String URI, FMCInfo FMC, String Action, String data, bool TokenRenewed = false)
         {
             HttpWebResponse httpWebResponse = null;
             try
@@ -262,13 +264,13 @@ namespace TSAgentService.manager.impl
             }
             catch (WebException e)
             {
-                // This flag is set only during uninstall cleanup. The raw WebException is rethrown
-                // without changing the FMC status, so no reconnect thread or resync starts while
-                // entries are being removed.
+                // This flag is set only during uninstall cleanup. The failure is rethrown as a
+                // DeviceException without changing the FMC status, so no reconnect thread or resync
+                // starts while entries are being removed, and cleanup goes on with the next FMC.
                 if (TSAgentData.IgnoreFMCExceptionHandling)
                 {
                     TSAgentLogger.WriteLog(String.Format(TSAConstants.ERR_MSG_FMC_CONNECT, FMC.IPAddress, e.ToString()), EventLogEntryType.Error);
-                    throw e;
+                    throw new DeviceException(String.Format(TSAConstants.ERR_MSG_FMC_REQUEST_FAIL, URI, Action, data, e.Status, e.ToString()));
                 }
                 else
                 if (e.Status == WebExceptionStatus.ConnectFailure)
@@ -298,14 +300,14 @@ namespace TSAgentService.manager.impl
                     {
                         FMCError TokenError = TSAUtils.DeserializeJSon<FMCError>(responseFromServer);
                         // An invalid or expired token sets DISCONNECTED_AUTH_ERROR rather than
-                        // CONNECTION_FAILED, so no reconnect thread is queued. The token is
-                        // renewed inline and the same request is sent again through a recursive
-                        // call.
-                        if (TokenError.error.messages[0].description.Equals(TSAConstants.ERR_MSG_ACCESS_TOKEN_INVALID) || TokenError.error.messages[0].description.Equals(TSAConstants.ERR_MSG_ACCESS_TOKEN_INVALID_SESSION_EXPIRED))
+                        // CONNECTION_FAILED, so no reconnect thread is queued unless the renewal
+                        // fails. The token is renewed inline and the same request is sent again
+                        // once through a recursive call; a token refused again is a request error.
+                        if (!TokenRenewed && (TokenError.error.messages[0].description.Equals(TSAConstants.ERR_MSG_ACCESS_TOKEN_INVALID) || TokenError.error.messages[0].description.Equals(TSAConstants.ERR_MSG_ACCESS_TOKEN_INVALID_SESSION_EXPIRED)))
                         {
                             ChangeStatus(FMC, TSADataStructureStatus.DISCONNECTED_AUTH_ERROR, null);
                             ExecuteAuthenticateRequest(new List<FMCInfo> { FMC });
-                            httpWebResponse = ExecuteRequest(URI, FMC, Action, data);
+                            httpWebResponse = ExecuteRequest(URI, FMC, Action, data, true);
                         }
                         else
                         {
@@ -586,6 +588,11 @@ namespace TSAgentService.manager.impl
                 {
                     foreach (FMCUpdateInfo info in FMCInfoList)
                     {
+                        // A binding that the FMC never created has no id and nothing to delete.
+                        if (string.IsNullOrEmpty(info.UserBindingURL))
+                        {
+                            continue;
+                        }
                         FMCInfo FMC = info.FMCInfo;
                         // Deletes go only to connected FMCs. A skipped binding stays on the FMC
                         // until a delete-all or resync removes it.
@@ -677,14 +684,16 @@ namespace TSAgentService.manager.impl
         /// <param name="FMC">The fmc.</param>
         /// <param name="Value">The value.</param>
         /// <param name="ErrorMsg">The error message.</param>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void ChangeStatus(FMCInfo FMC, TSADataStructureStatus Value, String ErrorMsg)
         {
             // Store the original state for evaluation to know if reconnection is already under going
             TSADataStructureStatus originalState = FMC.GetStatus();
-            // A reconnect thread is queued only on the move from CONNECTED or EXCEPTION_RECEIVED
-            // to CONNECTION_FAILED. Further failures while already CONNECTION_FAILED only set the
-            // status again, so each outage starts one ReconnectFMC loop per FMC.
-            if ((originalState.Equals(TSADataStructureStatus.CONNECTED) || originalState.Equals(TSADataStructureStatus.EXCEPTION_RECEIVED)) && Value.Equals(TSADataStructureStatus.CONNECTION_FAILED))
+            // A reconnect thread is queued only on the move from CONNECTED, EXCEPTION_RECEIVED or
+            // DISCONNECTED_AUTH_ERROR (a failed token renewal) to CONNECTION_FAILED. Further
+            // failures while already CONNECTION_FAILED only set the status again, so each outage
+            // starts one ReconnectFMC loop per FMC.
+            if ((originalState.Equals(TSADataStructureStatus.CONNECTED) || originalState.Equals(TSADataStructureStatus.EXCEPTION_RECEIVED) || originalState.Equals(TSADataStructureStatus.DISCONNECTED_AUTH_ERROR)) && Value.Equals(TSADataStructureStatus.CONNECTION_FAILED))
             {
                 // The failure is written to the event log once per outage. ReconnectFMC clears
                 // IsConnectionFailureLogged after it reconnects, which lets the next outage be

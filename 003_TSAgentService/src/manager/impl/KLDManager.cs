@@ -25,7 +25,7 @@ namespace TSAgentService.manager.impl
         /// <summary>
         /// driver access instance
         /// </summary>
-        private KLDRequestHandler KLDRequestHandler;
+        private IKLDRequestHandler KLDRequestHandler;
 
         /// <summary>
         /// tsagent logger 
@@ -56,7 +56,7 @@ namespace TSAgentService.manager.impl
         public KLDManager(TSAgentData TSAgentData, IKLDRequestHandler KLDRequestHandler)
         {
             this.TSAgentData = TSAgentData;
-            this.KLDRequestHandler = KLDRequestHandler as KLDRequestHandler ?? new KLDRequestHandler();
+            this.KLDRequestHandler = KLDRequestHandler;
             TSAgentLogger = TSAgentData.TSAgentLogger;
         }
 
@@ -141,13 +141,12 @@ namespace TSAgentService.manager.impl
                      Action, AvailableUserSession.SessionID, Thread.CurrentThread.ManagedThreadId), EventLogEntryType.Information);
 
                 //if no handle {Lazy initialize otherwise}
-                if (hdl == System.IntPtr.Zero)
+                if (hdl == System.IntPtr.Zero || hdl == TSADriverWin32.INVALID_HANDLE_VALUE)
                 {
                     hdl = KLDRequestHandler.CreateFile(TSADriverWin32.SVDDPROXY_PATH);
 
-                    // The handle is compared with INVALID_HANDLE_VALUE, not with zero. A failed
-                    // open therefore leaves the field holding INVALID_HANDLE_VALUE, so later calls
-                    // skip this open and reuse the invalid handle.
+                    // A failed open leaves the field holding INVALID_HANDLE_VALUE, so the next
+                    // call opens the driver again.
                     if (hdl == TSADriverWin32.INVALID_HANDLE_VALUE)
                         throw new FatalTSAException(TSAConstants.ERR_MSG_DRIVER_CONNECT_FAIL);
                 }
@@ -326,11 +325,15 @@ namespace TSAgentService.manager.impl
                     {
                         // After a failed call the driver is expected to have written the size it
                         // needs as a 64-bit value at the start of the output buffer. That value is
-                        // read back, and line 308 grows it by half so the table can grow a little
-                        // between calls. For example, a reported 4000 bytes gives a new buffer of
-                        // 6000 bytes. The loop repeats until DeviceIoControl succeeds.
-                        ret_len = (int)((ulong)Marshal.PtrToStructure(outputBufferPacked, typeof(UInt64)));
-                        ret_len = (int)(ret_len * 1.5);
+                        // read back, and grown by half so the table can grow a little between
+                        // calls. For example, a reported 4000 bytes gives a new buffer of 6000
+                        // bytes. The loop repeats until DeviceIoControl succeeds; a failure that
+                        // asks for no more than the buffer it had is not a too-small buffer and
+                        // ends the dump.
+                        int needed_len = (int)((ulong)Marshal.PtrToStructure(outputBufferPacked, typeof(UInt64)));
+                        if (needed_len <= ret_len)
+                            throw new Win32Exception();
+                        ret_len = (int)(needed_len * 1.5);
                         // The old buffer is freed before a new one is allocated. The field is set
                         // to zero first, so the finally block never frees the same pointer twice
                         // if the new allocation throws.
@@ -580,7 +583,7 @@ namespace TSAgentService.manager.impl
             try
             {
                 //if no handle {Lazy initialize otherwise}
-                if (hdl == System.IntPtr.Zero)
+                if (hdl == System.IntPtr.Zero || hdl == TSADriverWin32.INVALID_HANDLE_VALUE)
                 {
                     hdl = KLDRequestHandler.CreateFile(TSADriverWin32.SVDDPROXY_PATH);
 
@@ -740,7 +743,7 @@ namespace TSAgentService.manager.impl
             try
             {
                 //if no handle {Lazy initialize otherwise}
-                if (hdl == System.IntPtr.Zero)
+                if (hdl == System.IntPtr.Zero || hdl == TSADriverWin32.INVALID_HANDLE_VALUE)
                 {
                     hdl = KLDRequestHandler.CreateFile(TSADriverWin32.SVDDPROXY_PATH);
 
