@@ -62,10 +62,10 @@ namespace TSAgentModel
             // Inclusive range, so StartPort 1000 and EndPort 1999 give 1000 ports; equal ends give
             // 1, and EndPort below StartPort gives zero or less.
             var totalports = EndPort - StartPort + 1;
-            // Integer division happens before the cast, so Math.Round has nothing to round: 7 open
-            // of 1000 gives 700/1000 = 0, not 1. A zero range throws DivideByZeroException.
-            var TCPPortsUsageValue = (int)Math.Round((double)(100 * TSAgentUserSessionInfo.openTCPPorts / totalports));
-            var UDPPortsUsageValue = (int)Math.Round((double)(100 * TSAgentUserSessionInfo.openUDPPorts / totalports));
+            // The division is done in decimal, so Math.Round rounds the percentage: 7 open of 1000
+            // gives 0.7, shown as 1. A zero range throws DivideByZeroException.
+            var TCPPortsUsageValue = (int)Math.Round((decimal)(100 * TSAgentUserSessionInfo.openTCPPorts) / totalports);
+            var UDPPortsUsageValue = (int)Math.Round((decimal)(100 * TSAgentUserSessionInfo.openUDPPorts) / totalports);
 
             this.TCPPortsUsage = TCPPortsUsageValue.ToString();
             this.UDPPortsUsage = UDPPortsUsageValue.ToString();

@@ -18,14 +18,13 @@ namespace TSAgentModel
         [XmlIgnore]
         public IPAddress ipAddress { get; set; }
         /// <summary>
-        /// Serialized in place of ipAddress. The getter throws NullReferenceException when no
-        /// address is set, so writing XML fails until addIPv4 or addIPv6 has run. An empty value
-        /// read back gives null.
+        /// Serialized in place of ipAddress. No address set gives null, so the element is left
+        /// out until addIPv4 or addIPv6 has run. An empty value read back gives null.
         /// </summary>
         [XmlElement(ElementName = "IPAddress")]
         public String MasterIPForXml
         {
-            get => ipAddress.ToString();
+            get => ipAddress?.ToString();
             set => ipAddress = String.IsNullOrEmpty(value) ? null : IPAddress.Parse(value);
         }
 

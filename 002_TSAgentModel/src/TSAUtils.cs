@@ -7,6 +7,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.Serialization;
+using TSAgentModel.win32;
 
 namespace TSAgentModel
 {
@@ -86,7 +87,7 @@ namespace TSAgentModel
 
         public static DateTime getSystemBootTime()
         {
-            return DateTime.Now.AddMilliseconds(-Environment.TickCount);
+            return DateTime.Now.AddMilliseconds(-(double)TSADriverWin32.GetTickCount64());
         }
 
         public static string Encrypt(string toEncrypt, bool useHashing)

@@ -1,13 +1,15 @@
 /* Stands in for kernel32.dll as far as the model's TSADriverWin32 calls it (CreateFile,
- * DeviceIoControl, CloseHandle, RtlZeroMemory), and through them for the port-mapping driver
- * behind \\.\SvDDProxy. The driver keeps one session row per slot; it has as many slots as the
- * stored MAX_USERS setting, passed in TSA_MAX_USERS (default 199), and answers every IOCTLcommand
- * the service sends in the layouts Mono marshals IOCTLDATA, SESSION_TABLE, BINDING_TABLE,
- * PROCESS_TABLE, UINT16_TABLE, IPV4_PROXY and IPV6_PROXY to. Open port counts, process ids,
- * addresses and explicit ports come from TSA_SESSIONS_FILE (see sessions.h). */
+ * DeviceIoControl, CloseHandle, RtlZeroMemory, GetTickCount64), and through the first ones for
+ * the port-mapping driver behind \\.\SvDDProxy. The driver keeps one session row per slot; it
+ * has as many slots as the stored MAX_USERS setting, passed in TSA_MAX_USERS (default 199), and
+ * answers every IOCTLcommand the service sends in the layouts Mono marshals IOCTLDATA,
+ * SESSION_TABLE, BINDING_TABLE, PROCESS_TABLE, UINT16_TABLE, IPV4_PROXY and IPV6_PROXY to. Open
+ * port counts, process ids, addresses and explicit ports come from TSA_SESSIONS_FILE (see
+ * sessions.h). */
 #include "sessions.h"
 #include <stdint.h>
 #include <pthread.h>
+#include <time.h>
 #include <arpa/inet.h>
 
 #define DRIVER_HANDLE ((void *)0x5DD)
@@ -80,9 +82,18 @@ static void load_slots(void)
     slotCount = count;
 }
 
+/* The device exists, so, as for any existing file, CREATE_NEW (FileMode.CreateNew, 1) fails on it. */
 void *CreateFile(const char *name, int access, int share, void *security, int mode, int options, void *tmpl)
 {
-    return name && !strcmp(name, "\\\\.\\SvDDProxy") ? DRIVER_HANDLE : INVALID_HANDLE_VALUE;
+    return name && !strcmp(name, "\\\\.\\SvDDProxy") && mode != 1 ? DRIVER_HANDLE : INVALID_HANDLE_VALUE;
+}
+
+/* Milliseconds since this machine started, as Windows counts them from its start. */
+unsigned long long GetTickCount64(void)
+{
+    struct timespec now;
+    clock_gettime(CLOCK_BOOTTIME, &now);
+    return (unsigned long long)now.tv_sec * 1000 + now.tv_nsec / 1000000;
 }
 
 void CloseHandle(void *handle)

@@ -38,6 +38,7 @@ namespace TSAgent.Tests
             port.addIPv4(new IPV4_PROXY { addresss = 0x0A000105 });
             var driverSession = new TSAgentUserSessionInfo(3, true, 1, 5000, 5999);
             driverSession.tcp.Add(port);
+            driverSession.udp.Add(new Port { mappedPort = 60001 });
             var export = new TSAgentExportData
             {
                 Driver = new DriverDump(new Sessions { driverSession }, new Processes(), new ExplicitPorts()),
@@ -53,6 +54,7 @@ namespace TSAgent.Tests
             var read = TSAUtils.DeSerializeXML<TSAgentExportData>(file);
 
             Assert.Equal("10.0.1.5", read.Driver.Sessions[0].tcp[0].ipAddress.ToString());
+            Assert.Null(read.Driver.Sessions[0].udp[0].ipAddress);
             Assert.Equal("alice", read.Service.TSAgentDataStructure[0].Username);
             Assert.Equal(TSADataStructureStatus.CREATE_SUCCESS, read.Service.TSAgentDataStructure[0].Status);
             Assert.Null(read.Service.TSAgentDataStructure[0].FMCURLs);
@@ -84,7 +86,7 @@ namespace TSAgent.Tests
         }
 
         [Theory]
-        [InlineData(1000, 1999, 7, 500, "0", "50")]
+        [InlineData(1000, 1999, 7, 500, "1", "50")]
         [InlineData(1000, 1099, 99, 100, "99", "100")]
         public void UsageIsWholePercentOfTheInclusiveRange(int start, int end, int openTcp, int openUdp, string tcpUsage, string udpUsage)
         {

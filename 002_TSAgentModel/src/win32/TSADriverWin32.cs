@@ -49,6 +49,9 @@ namespace TSAgentModel.win32
         [DllImport("kernel32.dll", SetLastError = false)]
         public static extern void RtlZeroMemory(IntPtr dst, int length);
 
+        [DllImport("kernel32.dll", SetLastError = false)]
+        public static extern ulong GetTickCount64();
+
         public static int CTL_CODE(int DeviceType, int Function, int Method, int Access)
         {
             return ((DeviceType << 16) | (Access << 14) | (Function << 2) | Method);

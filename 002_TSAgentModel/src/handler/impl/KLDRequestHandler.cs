@@ -8,7 +8,7 @@ namespace TSAgentModel.handler.impl
     {
         public IntPtr CreateFile(string filename)
         {
-            return TSADriverWin32.CreateFile(filename, FileAccess.ReadWrite, FileShare.None, IntPtr.Zero, FileMode.CreateNew, FileOptions.None, IntPtr.Zero);
+            return TSADriverWin32.CreateFile(filename, FileAccess.ReadWrite, FileShare.None, IntPtr.Zero, FileMode.Open, FileOptions.None, IntPtr.Zero);
         }
 
         public bool DeviceIoControl(IntPtr device, uint ctlcode, ref IOCTLDATA inbuffer, int inbuffersize, out IOCTLDATA outbuffer, int outbufferSize, out int pBytesReturned, IntPtr overlapped)
