@@ -95,6 +95,25 @@ namespace TSAgent.Tests
         }
 
         [Fact]
+        public void LoginTokenIsRevokedAndAFailedRevokeLeavesTheLoginsOutcome()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var requests = Task.Run(() => new[] { AnswerOnce(listener, "HTTP/1.1 204 No Content\r\nX-auth-access-token: T1", ""), AnswerOnce(listener, "HTTP/1.1 500 Internal Server Error", "") });
+            var form = Open();
+            Find<TextBox>(form, "txtFMC0IP").Text = "localhost";
+            Find<TextBox>(form, "txtFMC0Port").Text = ((IPEndPoint) listener.LocalEndpoint).Port.ToString();
+            Find<TextBox>(form, "txtFMC0UserName").Text = "admin";
+            Find<TextBox>(form, "txtFMC0Password").Text = "secret";
+
+            Assert.Equal(new[] { TSAConstants.INFO_FMC_SUCCESS_MSG }, Answer(DialogResult.OK, Find<Button>(form, "btnFMC0Connect").PerformClick));
+            Assert.StartsWith("POST /api/" + TSAConstants.FMCConstants["RevokeAuthURL"], requests.Result[1]);
+            Assert.Contains("X-auth-access-token: T1", requests.Result[1]);
+            form.Close();
+            listener.Stop();
+        }
+
+        [Fact]
         public void RefreshShowsTheServiceSessionsAndRestreamSendsTheTickedOnes()
         {
             var alice = new TSAgentUserSessionInfo(3, 5000, 5099) { Username = "alice", UserDomainName = "corp", Status = TSADataStructureStatus.CREATE_SUCCESS, openTCPPorts = 25, openUDPPorts = 10,

@@ -1,3 +1,5 @@
+using System;
+using System.Drawing;
 using System.Windows.Forms;
 using TsAgent.Manager;
 using TSAgentModel;
@@ -103,6 +105,24 @@ namespace TSAgent.Tests
             var tokenBox = new TextBox { Text = token };
             Assert.Equal(error, Validation.ValidateFMC3Fields(ipBox, portBox, tokenBox, Errors));
             Assert.Equal(new[] { ipError, portError, tokenError }, new[] { Errors.GetError(ipBox), Errors.GetError(portBox), Errors.GetError(tokenBox) });
+        }
+
+        [Fact]
+        public void ThirdServerAddressErrorClearsOnceTheAddressIsGivenOrAllIsBlank()
+        {
+            var ipBox = new TextBox();
+            var portBox = new TextBox { Text = "443" };
+            var tokenBox = new TextBox();
+            foreach (var fill in new Action[] { () => { ipBox.Text = "localhost"; tokenBox.Text = "tok"; }, () => { ipBox.Text = portBox.Text = tokenBox.Text = ""; } })
+            {
+                portBox.Text = "443";
+                ipBox.Text = tokenBox.Text = "";
+                Assert.True(Validation.ValidateFMC3Fields(ipBox, portBox, tokenBox, Errors));
+                fill();
+                Assert.False(Validation.ValidateFMC3Fields(ipBox, portBox, tokenBox, Errors));
+                Assert.Equal("", Errors.GetError(ipBox));
+                Assert.Equal(Color.White, ipBox.BackColor);
+            }
         }
     }
 }

@@ -152,8 +152,9 @@ namespace TsAgent.Manager
         }
 
         /// <summary>
-        /// Returns an empty string on success, or the exception message on any failure; writes made
-        /// before the failure are not rolled back.
+        /// Returns an empty string on success, the mismatch message when the system did not take the
+        /// dynamic port range, or the exception message on any failure; writes made before the
+        /// failure are not rolled back.
         /// </summary>
         public string SaveConfigData(TSAgentServiceConfiguration objTSAgentServiceConfiguration)
         {
@@ -169,7 +170,7 @@ namespace TsAgent.Manager
                 RegistryKey fmcKey = rootKey.CreateSubKey(TSAgentModel.TSAConstants.REG_TSA_FMC);
                 RegistryKey fmc0 = fmcKey.CreateSubKey(TSAgentModel.TSAConstants.REG_TSA_FMC_ZERO);
                 RegistryKey fmc1 = fmcKey.CreateSubKey(TSAgentModel.TSAConstants.REG_TSA_FMC_ONE);
-                fmcKey.CreateSubKey(TSAgentModel.TSAConstants.REG_TSA_FMC_TWO);
+                fmcKey.CreateSubKey(TSAgentModel.TSAConstants.REG_TSA_FMC_TWO).Close();
 
                 //reserving port for control session
                 int controlUsers = Convert.ToInt32(objTSAgentServiceConfiguration.MaxUsers)+1;
@@ -210,6 +211,10 @@ namespace TsAgent.Manager
                 {
                     RegistryRequestHandler.SetRegistry(ephemeralKey,  TSAgentModel.TSAConstants.REG_START_PORT, objTSAgentServiceConfiguration.ephemeralStart);
                     RegistryRequestHandler.SetRegistry(ephemeralKey,  TSAgentModel.TSAConstants.REG_RANGE, objTSAgentServiceConfiguration.ephemeralRange);
+                }
+                else
+                {
+                    error = TSAgentModel.TSAConstants.ERR_MSG_SYSTEM_TSAGENT_EPHEMERALPORTS_MISMATCH;
                 }
 
                 if (objTSAgentServiceConfiguration.exhaustionEnabled)
@@ -253,12 +258,13 @@ namespace TsAgent.Manager
                             RegistryRequestHandler.SetRegistry(objKey, TSAgentModel.TSAConstants.REG_PASSWORD, TSAUtils.Encrypt(objFMCTwo.Password, true));
                             i++;
                         }
+                        objKey.Close();
                 }
 
-                // Both the ephemeral subkey and the third server subkey are left open here.
                 rootKey.Close();
                 userKey.Close();
                 systemKey.Close();
+                ephemeralKey.Close();
                 fmcKey.Close();
                 fmc0.Close();
                 fmc1.Close();

@@ -149,6 +149,8 @@ namespace TsAgent.Manager
             {
                 // The session is revoked whenever a token was issued, so repeated tests do not
                 // leave server sessions open.
+                // The login response is closed before the revoke response takes its place.
+                response?.Close();
                 if (validate && !string.IsNullOrEmpty(X_auth_access_token))
                 {
                     var serviceUrl = FMCBaseURL + TSAgentModel.TSAConstants.FMCConstants["RevokeAuthURL"];
@@ -156,8 +158,15 @@ namespace TsAgent.Manager
                     
                     request.Headers.Set("X-auth-access-token", X_auth_access_token);
                     request.Method = "POST";
-                    // The login response object is replaced here without being closed first.
-                    response = FMCRequestHandler.GetResponse(request);
+                    try
+                    {
+                        response = FMCRequestHandler.GetResponse(request);
+                    }
+                    catch (WebException e)
+                    {
+                        // A failed revoke does not change the outcome of the login test.
+                        e.Response?.Close();
+                    }
                 }
                 response?.Close();
             }

@@ -44,7 +44,7 @@ namespace TsAgent.Manager
             var label1 = new Label();
             foreach (var obj in myCombo.Items)
             {
-                label1.Text = obj.ToString();
+                label1.Text = myCombo.GetItemText(obj);
                 temp = label1.PreferredWidth;
                 if (temp > maxWidth)
                 {

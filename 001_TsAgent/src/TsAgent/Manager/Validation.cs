@@ -31,12 +31,12 @@ namespace TsAgent.Manager
             }
             else if (objTextBox.Text != "")
             {
-                // Non-numeric text and values beyond Int32 throw and land in the catch. Values up
-                // to 65535 pass.
+                // Non-numeric text and values beyond Int32 throw and land in the catch. Values from
+                // 1 to 65535 pass.
                 try
                 {
                     int port = Convert.ToInt32(objTextBox.Text);
-                    if (port >= 65536)
+                    if (port < 1 || port >= 65536)
                     {
                         SetMessage(errorProvider, objTextBox, string.Format(TSAConstants.ERR_MSG_PORT_NO_LESS_THAN, TSAConstants.MAX_SYSTEM_PORT));
                         validated = false;
@@ -424,6 +424,7 @@ namespace TsAgent.Manager
             // without an address flags the address.
             if (IPTextBox.Text.Trim() == "" && PortTextBox.Text.Trim() == "" && CDOTokenTextBox.Text.Trim() == "")
             {
+                SetMessage(errorProvider, IPTextBox, "");
                 SetMessage(errorProvider, PortTextBox, "");
                 SetMessage(errorProvider, CDOTokenTextBox, "");
                 validated = false;
@@ -432,6 +433,7 @@ namespace TsAgent.Manager
 
             if (IPTextBox.Text.Trim() != "")
             {
+                SetMessage(errorProvider, IPTextBox, "");
                 if (PortTextBox.Text.Trim() != "")
                 {
                     SetMessage(errorProvider, PortTextBox, "");

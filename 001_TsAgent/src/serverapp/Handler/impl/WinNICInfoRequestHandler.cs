@@ -21,9 +21,10 @@ namespace serverapp.Handler.impl
                         // through.
                         if (!IPAddress.IsLoopback(ip.Address) && !ip.Address.IsIPv6LinkLocal)
                         {
-                            // Keyed by address family, so an adapter with two IPv4 or two IPv6
-                            // addresses makes Add throw; GetNICNamesList then skips that adapter.
-                            names.Add(ip.Address.AddressFamily.ToString(), ip.Address.ToString());
+                            // Keyed by address family; of two IPv4 or two IPv6 addresses the first
+                            // is kept.
+                            if (!names.ContainsKey(ip.Address.AddressFamily.ToString()))
+                                names.Add(ip.Address.AddressFamily.ToString(), ip.Address.ToString());
                         }
                     }
                     return names;
