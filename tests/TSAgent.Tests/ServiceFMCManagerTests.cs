@@ -16,8 +16,8 @@ namespace TSAgent.Tests
 {
     /// <summary>
     /// FMCManager's paths against a small management server in the test: one user and password,
-    /// tokens T1, T2 … from each login, bindings B1, B2 … for requests with the latest token, and
-    /// "Access token invalid." for any other token.
+    /// tokens T1, T2 … from each login, bindings B1, B2 … for requests with the latest token (or a
+    /// proxy's error page while ErrorPage is set), and "Access token invalid." for any other token.
     /// </summary>
     public class ServiceFMCManagerTests : IDisposable
     {
@@ -28,6 +28,7 @@ namespace TSAgent.Tests
         private readonly FMCManager FMCManager;
         private TcpListener Listener;
         private int Tokens, Bindings;
+        private bool ErrorPage;
 
         public ServiceFMCManagerTests()
         {
@@ -98,6 +99,11 @@ namespace TSAgent.Tests
                                 Status = "401 Unauthorized";
                                 Body = "{\"error\":{\"category\":\"FRAMEWORK\",\"messages\":[{\"description\":\"Access token invalid.\"}],\"severity\":\"ERROR\"}}";
                             }
+                            else if (ErrorPage)
+                            {
+                                Status = "502 Bad Gateway";
+                                Body = "<html><body>Bad Gateway</body></html>";
+                            }
                             else
                             {
                                 Status = Request[0] == "POST" ? "201 Created" : Status;
@@ -163,6 +169,17 @@ namespace TSAgent.Tests
             Assert.Equal(TSADataStructureStatus.CONNECTED, FMC.GetStatus());
             // The request is sent again once after the renewal, beside the reconnect's logins.
             lock (Requests) { Assert.Equal(2, Requests.Count(x => x == "POST useridentity stale")); }
+        }
+
+        [Fact]
+        public void AnErrorPageFromTheServerIsARequestError()
+        {
+            StartServer();
+            ErrorPage = true;
+
+            FMCManager.Connect();
+
+            Assert.Equal(new[] { "DELETE deleteby stale", "POST generatetoken", "DELETE deleteby T1" }, Requests);
         }
     }
 }

@@ -298,7 +298,17 @@ namespace TSAgentService.manager.impl
                     }
                     else
                     {
-                        FMCError TokenError = TSAUtils.DeserializeJSon<FMCError>(responseFromServer);
+                        FMCError TokenError = null;
+                        try
+                        {
+                            TokenError = TSAUtils.DeserializeJSon<FMCError>(responseFromServer);
+                        }
+                        catch (Exception)
+                        {
+                            // A body that is no FMC error, such as a proxy's error page, is a
+                            // request error like any other.
+                            throw new DeviceException(String.Format(TSAConstants.ERR_MSG_FMC_REQUEST_FAIL, URI, Action, data, e.Status, e.ToString()));
+                        }
                         // An invalid or expired token sets DISCONNECTED_AUTH_ERROR rather than
                         // CONNECTION_FAILED, so no reconnect thread is queued unless the renewal
                         // fails. The token is renewed inline and the same request is sent again
