@@ -49,11 +49,11 @@ namespace TSAgentModel
         /// </summary>
         public void addIPv4(IPV4_PROXY rawIP)
         {
-            uint rawAddress = rawIP.addresss;
-            this.ipAddress = new IPAddress(new byte[4] { (byte)((rawAddress & (uint)(0xFF000000)) >> 24),
-                                                                        (byte)((rawAddress & (uint)(0xFF0000)) >> 16),
-                                                                        (byte)((rawAddress & (uint)(0xFF00)) >> 8),
-                                                                        (byte)(rawAddress & (uint)(0xFF))});
+            uint rawAddress = rawIP.address;
+            this.ipAddress = new IPAddress(new byte[4] { (byte)((rawAddress & 0xFF000000) >> 24),
+                                                                        (byte)((rawAddress & 0xFF0000) >> 16),
+                                                                        (byte)((rawAddress & 0xFF00) >> 8),
+                                                                        (byte)(rawAddress & 0xFF)});
         }
 
         /// <summary>
@@ -63,26 +63,26 @@ namespace TSAgentModel
         public void addIPv6(IPV6_PROXY rawIP)
         {
             this.ipAddress = new IPAddress(new byte[16] {
-                                                                        (byte)(rawIP.addr1 & (uint)(0xFF)),
-                                                                        (byte)((rawIP.addr1 & (uint)(0xFF00)) >> 8),
-                                                                        (byte)((rawIP.addr1 & (uint)(0xFF0000)) >> 16),
-                                                                        (byte)((rawIP.addr1 & (uint)(0xFF000000)) >> 24),
+                                                                        (byte)(rawIP.addr1 & 0xFF),
+                                                                        (byte)((rawIP.addr1 & 0xFF00) >> 8),
+                                                                        (byte)((rawIP.addr1 & 0xFF0000) >> 16),
+                                                                        (byte)((rawIP.addr1 & 0xFF000000) >> 24),
 
-                                                                        (byte)((rawIP.addr2) & (uint)(0xFF)),
-                                                                        (byte)((rawIP.addr2 & (uint)(0xFF00)) >> 8),
-                                                                        (byte)((rawIP.addr2 & (uint)(0xFF0000)) >> 16),
-                                                                        (byte)((rawIP.addr2 & (uint)(0xFF000000)) >> 24),
+                                                                        (byte)((rawIP.addr2) & 0xFF),
+                                                                        (byte)((rawIP.addr2 & 0xFF00) >> 8),
+                                                                        (byte)((rawIP.addr2 & 0xFF0000) >> 16),
+                                                                        (byte)((rawIP.addr2 & 0xFF000000) >> 24),
 
 
-                                                                        (byte)((rawIP.addr3) & (uint)(0xFF)),
-                                                                        (byte)((rawIP.addr3 & (uint)(0xFF00)) >> 8),
-                                                                        (byte)((rawIP.addr3 & (uint)(0xFF0000)) >> 16),
-                                                                        (byte)((rawIP.addr3 & (uint)(0xFF000000)) >> 24),
+                                                                        (byte)((rawIP.addr3) & 0xFF),
+                                                                        (byte)((rawIP.addr3 & 0xFF00) >> 8),
+                                                                        (byte)((rawIP.addr3 & 0xFF0000) >> 16),
+                                                                        (byte)((rawIP.addr3 & 0xFF000000) >> 24),
 
-                                                                        (byte)((rawIP.addr4 & (uint)(0xFF))),
-                                                                        (byte)((rawIP.addr4 & (uint)(0xFF00)) >> 8),
-                                                                        (byte)((rawIP.addr4 & (uint)(0xFF0000)) >> 16),
-                                                                        (byte)((rawIP.addr4 & (uint)(0xFF000000)) >> 24),
+                                                                        (byte)((rawIP.addr4 & 0xFF)),
+                                                                        (byte)((rawIP.addr4 & 0xFF00) >> 8),
+                                                                        (byte)((rawIP.addr4 & 0xFF0000) >> 16),
+                                                                        (byte)((rawIP.addr4 & 0xFF000000) >> 24),
 
             });
         }

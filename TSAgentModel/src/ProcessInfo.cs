@@ -19,14 +19,14 @@ namespace TSAgentModel
            
         }
 
-        public ProcessInfo(PROCESS_TABLE proccessInfoNode)
+        public ProcessInfo(PROCESS_TABLE processInfoNode)
         {
-            this.processId = proccessInfoNode.processId;
-            this.sessionId = proccessInfoNode.sessionId;
-            this.isActive = proccessInfoNode.isActive;
-            this.openTcpPortCount = proccessInfoNode.openTcpPortCount;
-            this.openUdpPortCount = proccessInfoNode.openUdpPortCount;
-            this.inUse = proccessInfoNode.inUse;
+            this.processId = processInfoNode.processId;
+            this.sessionId = processInfoNode.sessionId;
+            this.isActive = processInfoNode.isActive;
+            this.openTcpPortCount = processInfoNode.openTcpPortCount;
+            this.openUdpPortCount = processInfoNode.openUdpPortCount;
+            this.inUse = processInfoNode.inUse;
         }
     }
 }

@@ -125,9 +125,9 @@ namespace TSAgentModel
 
         public static string TSAGENT_EXPORT_WRITE_FILE_EXCEPTION = "Exception while writing to file: {0}";
 
-        public static string TSAGENT_EXPORT_CMD_WRITE_FILE_EXCEPTIO = "Unable to generate the file by the command:{0}";
+        public static string TSAGENT_EXPORT_CMD_WRITE_FILE_EXCEPTION = "Unable to generate the file by the command:{0}";
 
-        public static string TSAGENT_EXPORT_NETSSH_WFP_FILE_NAME = "driver_filter";
+        public static string TSAGENT_EXPORT_NETSH_WFP_FILE_NAME = "driver_filter";
 
         public static string REG_APPNAME = "APP_NAME";
 
@@ -234,7 +234,7 @@ namespace TSAgentModel
 
         public static string REG_ALLOW_EXHAUSTION = "ALLOW_EXHAUSTION";
 
-        public static string VALIDAITON_TYPE_EPHEMERAL = "ephemeral";
+        public static string VALIDATION_TYPE_EPHEMERAL = "ephemeral";
 
         public static string REG_TSA_EPHEMERAL = "Ephemeral";
 
@@ -258,7 +258,7 @@ namespace TSAgentModel
 
         public static string VALIDATION_TYPE_USER = "user";
 
-        public static string VALIDAITON_TYPE_SYS = "system";
+        public static string VALIDATION_TYPE_SYS = "system";
 
         public static string ERR_MSG_TCP_UDP_EPHEMERAL_MISMATCH = "System TCP & UDP EphemeralPortRange mismatch";
 
@@ -379,7 +379,7 @@ namespace TSAgentModel
 
         public static string ERR_MSG_EXCEPTION_WHILE_TRACING = "Exception while tracing session {0}";
 
-        public static string WARN_TSAGENT_NOT_INITLIZED_YET = "Session Notification for SessionID {0} State {1} cannot be processed as TSA is not initialized";
+        public static string WARN_TSAGENT_NOT_INITIALIZED_YET = "Session Notification for SessionID {0} State {1} cannot be processed as TSA is not initialized";
 
         public static string INFO_MSG_TSA_DATA_STRUCTURE_SIZE = "TSA Data Structure with Size {0}";
 
@@ -536,7 +536,7 @@ namespace TSAgentModel
 
         public static string ERR_MSG_ALLOCATION_FAILED_NOTIFY = "Notify components ALLOCATION failed for user session {0} with ManagedThreadId {1} and Exception {2}";
 
-        public static string INFO_MSG_COMPLETED_RELEASE_NOTIY = "Notify components RELEASE completed for user session {0} with ManagedThreadId {1}";
+        public static string INFO_MSG_COMPLETED_RELEASE_NOTIFY = "Notify components RELEASE completed for user session {0} with ManagedThreadId {1}";
 
         public static string ERR_MSG_RELEASE_FAILED_NOTIFY = "Notify components RELEASE failed for user session {0} with ManagedThreadId {1} and Exception {2}";
 
@@ -556,7 +556,7 @@ namespace TSAgentModel
         /// </summary>
         public static string REG_LOCATION_HKEY_USERS = @"HKEY_USERS\";
 
-        public static string REG_LOCCATION_VOLATILE_ENV = @"\Volatile Environment";
+        public static string REG_LOCATION_VOLATILE_ENV = @"\Volatile Environment";
 
         /// <summary>
         /// Status texts shown to the user: ERROR holds "Failed", not "Error", so comparisons must

@@ -226,7 +226,7 @@ namespace TSAgentModel
             string PORT_EXPRESSION = string.Format("netsh int ipv4 show dynamicport {0}", protocol);
 
             string[] lines = Regex.Split(TSAUtils.RunCommand(true, "cmd", PORT_EXPRESSION), "\r\n");
-            if (command.Equals("START"))
+            if (command.Equals(TSAConstants.CMD_START))
             {
                 return int.Parse(Regex.Match(lines[3], @"\d+").Value);
             }

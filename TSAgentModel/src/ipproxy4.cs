@@ -2,7 +2,7 @@ namespace TSAgentModel
 {
     public struct IPV4_PROXY
     {
-        public uint addresss;
+        public uint address;
     }
 
     public struct IPV6_PROXY

@@ -107,7 +107,7 @@ namespace TSAgentService
             {
                 if (!TSAgentData.TSAgentInitialized)
                 {
-                    TSAgentLogger.WriteLog(String.Format(TSAConstants.WARN_TSAGENT_NOT_INITLIZED_YET, changeDescription.SessionId, changeDescription.Reason), EventLogEntryType.Warning);
+                    TSAgentLogger.WriteLog(String.Format(TSAConstants.WARN_TSAGENT_NOT_INITIALIZED_YET, changeDescription.SessionId, changeDescription.Reason), EventLogEntryType.Warning);
                     return;
                 }
                 if (changeDescription.Reason == SessionChangeReason.SessionLogon)

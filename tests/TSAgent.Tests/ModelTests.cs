@@ -35,7 +35,7 @@ namespace TSAgent.Tests
         {
             var session = new TSAgentUserSessionInfo(3, 5000, 5999) { Username = "alice", Status = TSADataStructureStatus.CREATE_SUCCESS, FMCURLs = new List<FMCUpdateInfo> { new FMCUpdateInfo() } };
             var port = new Port { ephemeralPort = 5001, mappedPort = 60001 };
-            port.addIPv4(new IPV4_PROXY { addresss = 0x0A000105 });
+            port.addIPv4(new IPV4_PROXY { address = 0x0A000105 });
             var driverSession = new TSAgentUserSessionInfo(3, true, 1, 5000, 5999);
             driverSession.tcp.Add(port);
             driverSession.udp.Add(new Port { mappedPort = 60001 });
@@ -99,7 +99,7 @@ namespace TSAgent.Tests
         [Fact]
         public void DriverAddressesDecodeInTheirByteOrder()
         {
-            var v4 = new IPV4_PROXY { addresss = 0xC0A80001 };
+            var v4 = new IPV4_PROXY { address = 0xC0A80001 };
             var v6 = new IPV6_PROXY { addr1 = 0x000080FE, addr2 = 0, addr3 = 0x04030201, addr4 = 0x08070605 };
             var port = new Port();
             var explicitPort = new ExplicitPort();

@@ -51,7 +51,7 @@ namespace TSAgent.Tests
         {
             var startBox = new TextBox { Text = "1023" };
             var endLabel = new Label { Text = "" };
-            Assert.True(Validation.RangeValidation(Errors, startBox, new TextBox { Text = "10" }, endLabel, TSAConstants.VALIDAITON_TYPE_SYS, new TextBox { Text = "1" }));
+            Assert.True(Validation.RangeValidation(Errors, startBox, new TextBox { Text = "10" }, endLabel, TSAConstants.VALIDATION_TYPE_SYS, new TextBox { Text = "1" }));
             Assert.Equal(string.Format(TSAConstants.ERR_MSG_START_RANGE, TSAConstants.MIN_SYSTEM_PORT), Errors.GetError(startBox));
             Assert.Equal("", endLabel.Text);
         }

@@ -5,6 +5,6 @@ namespace TSAgentModel.handler
     public interface IRegistryRequestHandler
     {
         void SetRegistry(RegistryKey RegistryKey, string KeyName, object ValueName);
-        object GetRegistry(string KeyName, string ValueName, object DefaultVallue);
+        object GetRegistry(string KeyName, string ValueName, object DefaultValue);
     }
 }

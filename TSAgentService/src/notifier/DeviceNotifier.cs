@@ -47,7 +47,7 @@ namespace TSAgentService.notifier
             try
             {
                 DeviceManagers.ForEach(x => x.DeletePortRange(AvailableUserSession));
-                TSAgentLogger.WriteLog(String.Format(TSAConstants.INFO_MSG_COMPLETED_RELEASE_NOTIY, AvailableUserSession.SessionID, Thread.CurrentThread.ManagedThreadId), EventLogEntryType.Information);
+                TSAgentLogger.WriteLog(String.Format(TSAConstants.INFO_MSG_COMPLETED_RELEASE_NOTIFY, AvailableUserSession.SessionID, Thread.CurrentThread.ManagedThreadId), EventLogEntryType.Information);
             }
             catch (Exception e)
             {

@@ -158,12 +158,12 @@ namespace TSAgentService.util
             ExportCommand(Folder, "driverquery", TSAConstants.TSAGENT_EXPORT_DRIVERQUERY_COMMAND, TSAConstants.TSAGENT_EXPORT_DQUERY_UNSUCCESSFUL);
             ExportCommand(Folder, "systeminfo", TSAConstants.TSAGENT_EXPORT_SYSTEMINFO_COMMAND, TSAConstants.TSAGENT_EXPORT_SYSTEMINFO_UNSUCCESSFUL);
             // netsh writes its own file.
-            String FilterFile = Path.Combine(Folder, TSAConstants.TSAGENT_EXPORT_NETSSH_WFP_FILE_NAME);
+            String FilterFile = Path.Combine(Folder, TSAConstants.TSAGENT_EXPORT_NETSH_WFP_FILE_NAME);
             String FilterCommand = String.Format(TSAConstants.TSAGENT_EXPORT_NETSH_WFP_COMMAND, FilterFile);
             TSAUtils.RunCommand(true, "cmd", FilterCommand);
             if (!File.Exists(FilterFile))
             {
-                TSAgentLogger.WriteLog(String.Format(TSAConstants.TSAGENT_EXPORT_CMD_WRITE_FILE_EXCEPTIO, FilterCommand), EventLogEntryType.Error);
+                TSAgentLogger.WriteLog(String.Format(TSAConstants.TSAGENT_EXPORT_CMD_WRITE_FILE_EXCEPTION, FilterCommand), EventLogEntryType.Error);
                 TSAgentLogger.WriteLog(TSAConstants.TSAGENT_EXPORT_NETSH_WFP_UNSUCCESSFUL, EventLogEntryType.Error);
             }
             return TSAConstants.TSAGENT_DUMP_SUCCESS_MESSAGE;

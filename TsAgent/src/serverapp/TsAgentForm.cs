@@ -183,9 +183,9 @@ namespace serverapp
                 & IsNumber(txtUserRange) & IsNumber(txtEphemeralStart) & IsNumber(txtEphemeralRange);
             if (rangesValid)
             {
-                rangesValid = !objValidation.RangeValidation(errorProvider, txtSystemStart, txtSystemRange, lblSystemEnd, TSAConstants.VALIDAITON_TYPE_SYS, txtMaxUsers)
+                rangesValid = !objValidation.RangeValidation(errorProvider, txtSystemStart, txtSystemRange, lblSystemEnd, TSAConstants.VALIDATION_TYPE_SYS, txtMaxUsers)
                     & !objValidation.RangeValidation(errorProvider, txtUserStart, txtUserRange, lblUserEnd, TSAConstants.VALIDATION_TYPE_USER, txtMaxUsers)
-                    & !objValidation.RangeValidation(errorProvider, txtEphemeralStart, txtEphemeralRange, lblEphemeralEnd, TSAConstants.VALIDAITON_TYPE_EPHEMERAL, txtMaxUsers);
+                    & !objValidation.RangeValidation(errorProvider, txtEphemeralStart, txtEphemeralRange, lblEphemeralEnd, TSAConstants.VALIDATION_TYPE_EPHEMERAL, txtMaxUsers);
                 rangesValid = rangesValid && !objValidation.CheckOverLap(txtSystemStart, lblSystemEnd, txtUserStart, lblUserEnd, txtEphemeralStart, lblEphemeralEnd, errorProvider);
             }
             valid &= rangesValid;

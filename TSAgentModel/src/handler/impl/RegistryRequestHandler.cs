@@ -9,9 +9,9 @@ namespace TSAgentModel.handler.impl
             RegistryKey.SetValue(KeyName, ValueName);
         }
 
-        public object GetRegistry(string KeyName, string ValueName, object DefaultVallue)
+        public object GetRegistry(string KeyName, string ValueName, object DefaultValue)
         {
-            return Registry.GetValue(KeyName, ValueName, DefaultVallue);
+            return Registry.GetValue(KeyName, ValueName, DefaultValue);
         }
     }
 }

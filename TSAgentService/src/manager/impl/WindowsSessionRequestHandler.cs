@@ -63,7 +63,7 @@ namespace TSAgentService.manager.impl
             // Translate throws when the name maps to no account, so callers get an exception
             // rather than an empty domain.
             string NTAccountSID = (NTAccount.Translate(typeof(SecurityIdentifier))).ToString();
-            string REGLocation = TSAConstants.REG_LOCATION_HKEY_USERS + NTAccountSID + TSAConstants.REG_LOCCATION_VOLATILE_ENV;
+            string REGLocation = TSAConstants.REG_LOCATION_HKEY_USERS + NTAccountSID + TSAConstants.REG_LOCATION_VOLATILE_ENV;
             return (string) RegistryRequestHandler.GetRegistry(REGLocation, TSAConstants.USER_DNS_DOMAIN, "");
         }
     }
