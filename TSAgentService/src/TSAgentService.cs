@@ -81,7 +81,7 @@ namespace TSAgentService
                 DeviceNotifier = new DeviceNotifier(TSAgentLogger, new List<IDeviceManager> { KLDManager, FMCManager });
                 WindowsSessionRequestHandler = new WindowsSessionRequestHandler(TSAgentServiceLocator);
                 WinNICInfoRequestHandler = TSAgentServiceLocator.GetService<WinNICInfoRequestHandler>();
-                DeviceNotifier.Initilize();
+                DeviceNotifier.Initialize();
                 lock (TSAgentData)
                 {
                     SyncSessions();

@@ -23,7 +23,7 @@ namespace TSAgentService.notifier
             this.DeviceManagers = DeviceManagers;
         }
 
-        public void Initilize()
+        public void Initialize()
         {
             DeviceManagers.ForEach(x => x.Connect());
         }

@@ -8,7 +8,7 @@ namespace TSAgentService.notifier
     /// </summary>
     internal interface IDeviceNotifier
     {
-        void Initilize();
+        void Initialize();
         /// <summary>
         /// Returns the session info describing the allocated or released range.
         /// </summary>

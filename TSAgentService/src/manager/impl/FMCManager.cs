@@ -76,13 +76,11 @@ namespace TSAgentService.manager.impl
             }
             catch (DeviceException e)
             {
-                String ErrMsg = String.Format(TSAConstants.ERR_MSG_FMC_CONNECT_EXCEPTION_HANDLED, e.ToString());
-                TSAgentLogger.WriteLog(ErrMsg,EventLogEntryType.FailureAudit);
+                TSAgentLogger.WriteLog(String.Format(TSAConstants.ERR_MSG_FMC_CONNECT_EXCEPTION_HANDLED, e.ToString()),EventLogEntryType.FailureAudit);
             }
             catch (Exception e)
             {
-                String ErrMsg = String.Format(TSAConstants.ERR_MSG_FMC_CONNECT_EXCEPTION, e.ToString());
-                TSAgentLogger.WriteLog(ErrMsg, EventLogEntryType.Error);
+                TSAgentLogger.WriteLog(String.Format(TSAConstants.ERR_MSG_FMC_CONNECT_EXCEPTION, e.ToString()), EventLogEntryType.Error);
                 throw e;
             }
         }
@@ -171,15 +169,13 @@ namespace TSAgentService.manager.impl
                 catch (DeviceException e)
                 {
                     // Log Error Message
-                    String ErrMsg = String.Format(TSAConstants.ERR_MSG_RECONNECT_FMC_EXCEPTION, FMC.IPAddress, e.ToString());
-                    TSAgentLogger.WriteLog(ErrMsg, EventLogEntryType.FailureAudit);
+                    TSAgentLogger.WriteLog(String.Format(TSAConstants.ERR_MSG_RECONNECT_FMC_EXCEPTION, FMC.IPAddress, e.ToString()), EventLogEntryType.FailureAudit);
                     Thread.Sleep(ReconnectInterval);
                 }
                 catch (Exception e)
                 {
                     // Log Error Message
-                    String ErrMsg = String.Format(TSAConstants.ERR_MSG_RECONNECT_FMC_EXCEPTION, FMC.IPAddress, e.ToString());
-                    TSAgentLogger.WriteLog(ErrMsg, EventLogEntryType.FailureAudit);
+                    TSAgentLogger.WriteLog(String.Format(TSAConstants.ERR_MSG_RECONNECT_FMC_EXCEPTION, FMC.IPAddress, e.ToString()), EventLogEntryType.FailureAudit);
                     Thread.Sleep(ReconnectInterval);
                 }
             }
@@ -230,7 +226,7 @@ namespace TSAgentService.manager.impl
             {
                 String AuthToken = FMC.SessionID;
                 HttpWebRequest request = FMCRequestHandler.GetRequest(URI);
-                ((HttpWebRequest)(request)).ServerCertificateValidationCallback += (sender, certificate
+                request.ServerCertificateValidationCallback += (sender, certificate
                                                              , chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None;
 
                 // A CDO FMC expects a Bearer Authorization header. An on-premises FMC expects its
@@ -238,29 +234,29 @@ namespace TSAgentService.manager.impl
                 if (FMC.IsCDOEnalbed)
                 {
                     TSAgentLogger.WriteLog(TSAConstants.SET_CDO_FMC_HEADER);
-                    ((HttpWebRequest)(request)).Headers.Set("Authorization", "Bearer " + AuthToken);
+                    request.Headers.Set("Authorization", "Bearer " + AuthToken);
                 }
                 else
                 {
                     TSAgentLogger.WriteLog(TSAConstants.SET_ONPREM_FMC_HEADER);
-                    ((HttpWebRequest)(request)).Headers.Set("X-auth-access-token", AuthToken);
+                    request.Headers.Set("X-auth-access-token", AuthToken);
                 }
 
-                ((HttpWebRequest)(request)).Method = Action;
+                request.Method = Action;
 
-                ((HttpWebRequest)(request)).ContentType = "text/plain;charset=utf-8";
+                request.ContentType = "text/plain;charset=utf-8";
 
-                if (!(data == null))
+                if (data != null)
                 {
                     var byteData = new UTF8Encoding().GetBytes(data);
-                    ((HttpWebRequest)(request)).ContentLength = byteData.Length;
-                    using (var stream = ((HttpWebRequest)(request)).GetRequestStream())
+                    request.ContentLength = byteData.Length;
+                    using (var stream = request.GetRequestStream())
                     {
                         stream.Write(byteData, 0, byteData.Length);
                     }
                 }
 
-                httpWebResponse = (HttpWebResponse)FMCRequestHandler.GetResponse(((HttpWebRequest)(request)), data);
+                httpWebResponse = FMCRequestHandler.GetResponse(request, data);
             }
             catch (WebException e)
             {
@@ -385,15 +381,14 @@ namespace TSAgentService.manager.impl
                         String URI = FMC.BaseURL + TSAConstants.FMCConstants["AuthURL"];
                         HttpWebRequest request = FMCRequestHandler.GetRequest(URI);
 
-                        ((HttpWebRequest)(request)).ServerCertificateValidationCallback += (sender, certificate
+                        request.ServerCertificateValidationCallback += (sender, certificate
                                                              , chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None;
-                        ((HttpWebRequest)(request)).Method = "POST";
+                        request.Method = "POST";
                         // pass the credentials
-                        SetBasicAuthHeader((HttpWebRequest)(request), FMC.Username, FMC.Password);
-                        httpWebResponse = (HttpWebResponse)FMCRequestHandler.GetResponse(((HttpWebRequest)(request)), null);
+                        SetBasicAuthHeader(request, FMC.Username, FMC.Password);
+                        httpWebResponse = FMCRequestHandler.GetResponse(request, null);
                         // The session token is returned in a response header, not in the body.
-                        String header = httpWebResponse.Headers.Get("X-auth-access-token");
-                        FMC.SessionID = header;
+                        FMC.SessionID = httpWebResponse.Headers.Get("X-auth-access-token");
                         ChangeStatus(FMC, TSADataStructureStatus.CONNECTED, null);
                     }
                     catch (WebException e)
@@ -423,12 +418,12 @@ namespace TSAgentService.manager.impl
                             }
                             else
                             {
-                                TSAgentLogger.WriteLog(String.Format(TSAConstants.ERR_MSG_FMC_CONNECT, FMC.IPAddress, e.ToString()),EventLogEntryType.Error); ;
+                                TSAgentLogger.WriteLog(String.Format(TSAConstants.ERR_MSG_FMC_CONNECT, FMC.IPAddress, e.ToString()),EventLogEntryType.Error);
                             }
                         }
                         else
                         {
-                            TSAgentLogger.WriteLog(String.Format(TSAConstants.ERR_MSG_FMC_CONNECT, FMC.IPAddress, e.Status)); ;
+                            TSAgentLogger.WriteLog(String.Format(TSAConstants.ERR_MSG_FMC_CONNECT, FMC.IPAddress, e.Status));
                             ChangeStatus(FMC, TSADataStructureStatus.CONNECTION_FAILED, String.Format(TSAConstants.ERR_MSG_FMC_AUTHENTICATION_FAIL, e.Status, e.ToString()));
                         }
                     }
@@ -459,8 +454,7 @@ namespace TSAgentService.manager.impl
             }
             catch (Exception e)
             {
-                String ErrMsg = String.Format(TSAConstants.ERR_MSG_RESTREAM_FMC, e.ToString());
-                TSAgentLogger.WriteLog(ErrMsg);
+                TSAgentLogger.WriteLog(String.Format(TSAConstants.ERR_MSG_RESTREAM_FMC, e.ToString()));
             }
         }
 
@@ -495,15 +489,14 @@ namespace TSAgentService.manager.impl
                     timestamp = AvailableUserSession.LogOnDateTime.ToString("o")
                 };
                 // The range is sent together with the configured UserStart value.
-                FMCPortRange FMCPortRange = new FMCPortRange(AvailableUserSession.StartPort, AvailableUserSession.EndPort, TSAgentData.TSAgentServiceConfiguration.UserStart);
-                FMCUserIdentityInfo.srcPatRange = FMCPortRange;
+                FMCUserIdentityInfo.srcPatRange = new FMCPortRange(AvailableUserSession.StartPort, AvailableUserSession.EndPort, TSAgentData.TSAgentServiceConfiguration.UserStart);
 
                 String data = TSAUtils.SerializeJSon<FMCUserIdentity>(FMCUserIdentityInfo);
 
                 foreach (FMCInfo FMC in TSAgentData.TSAgentServiceConfiguration.FMCs)
                 {
                     String status = TSAConstants.PENDING;
-                    String tempString = TSAConstants.PENDING_CONNECTION_MESSAGE;
+                    String statusMessage = TSAConstants.PENDING_CONNECTION_MESSAGE;
                     String userBindingURL = null;
                     int connectionFailCount = 0;
                     // The loop makes at most MAX_NUM_BINDING_RETRY passes per FMC and address. It
@@ -523,7 +516,7 @@ namespace TSAgentService.manager.impl
                                 FMCUserIdentity FMCUserIdentityResponse = TSAUtils.DeserializeJSon<FMCUserIdentity>(new StreamReader(httpWebResponse.GetResponseStream()).ReadToEnd());
                                 userBindingURL = FMCUserIdentityResponse.id;
                                 status = TSAConstants.SUCCESS;
-                                tempString = httpWebResponse.StatusDescription;
+                                statusMessage = httpWebResponse.StatusDescription;
                             }
                             catch (RetryException e)
                             {
@@ -539,7 +532,7 @@ namespace TSAgentService.manager.impl
                                 // the final pass.
                                 if (connectionFailCount >= TSAConstants.MAX_NUM_BINDING_RETRY)
                                 {
-                                    tempString = String.Format(TSAConstants.ERR_CREATE_USER_IDENTITY_FAIL, FMC.IPAddress, e.ToString());
+                                    statusMessage = String.Format(TSAConstants.ERR_CREATE_USER_IDENTITY_FAIL, FMC.IPAddress, e.ToString());
                                     status = TSAConstants.ERROR;
                                 }
                                 TSAgentLogger.WriteLog(String.Format(TSAConstants.ERR_CREATE_USER_IDENTITY_FAIL, FMC.IPAddress, e.ToString()), EventLogEntryType.Error);
@@ -549,7 +542,7 @@ namespace TSAgentService.manager.impl
                             {
                                 if (connectionFailCount >= TSAConstants.MAX_NUM_BINDING_RETRY)
                                 {
-                                    tempString = String.Format(TSAConstants.ERR_CREATE_USER_IDENTITY_FAIL, FMC.IPAddress, e.ToString());
+                                    statusMessage = String.Format(TSAConstants.ERR_CREATE_USER_IDENTITY_FAIL, FMC.IPAddress, e.ToString());
                                     status = TSAConstants.ERROR;
                                 }
                                 TSAgentLogger.WriteLog(String.Format(TSAConstants.ERR_CREATE_USER_IDENTITY_FAIL, FMC.IPAddress, e.ToString()), EventLogEntryType.Error);
@@ -569,14 +562,13 @@ namespace TSAgentService.manager.impl
                             // ERROR after the last pass.
                             if ((!FMC.GetStatus().Equals(TSADataStructureStatus.CONNECTION_FAILED)) && connectionFailCount >= TSAConstants.MAX_NUM_BINDING_RETRY)
                             {
-                                tempString = String.Format(TSAConstants.ERR_MSG_FMC_TOKEN_NOT_VALID, FMC.IPAddress, FMC.GetStatus().ToString());
+                                statusMessage = String.Format(TSAConstants.ERR_MSG_FMC_TOKEN_NOT_VALID, FMC.IPAddress, FMC.GetStatus().ToString());
                                 status = TSAConstants.ERROR;
                             }
                                 TSAgentLogger.WriteLog(String.Format(TSAConstants.ERR_MSG_FMC_TOKEN_NOT_VALID, FMC.IPAddress, FMC.GetStatus().ToString()), EventLogEntryType.Information);
                         }
                     }
-                    FMCUpdateInfo fmcUpdateInfo = new FMCUpdateInfo(userBindingURL, FMC, ip, status, tempString);
-                    FMCInfoList.Add(fmcUpdateInfo);
+                    FMCInfoList.Add(new FMCUpdateInfo(userBindingURL, FMC, ip, status, statusMessage));
                 }
             }
             // The list is replaced, not appended to. Delete requests later use these entries, so
@@ -611,8 +603,7 @@ namespace TSAgentService.manager.impl
                             HttpWebResponse httpWebResponse = null;
                             try
                             {
-                                String userBindingURL = info.UserBindingURL;
-                                String URI = FMC.BaseURL + TSAConstants.FMCConstants["UserIdentityURL"] + "/" + userBindingURL;
+                                String URI = FMC.BaseURL + TSAConstants.FMCConstants["UserIdentityURL"] + "/" + info.UserBindingURL;
                                 httpWebResponse = ExecuteRequest(URI, FMC, "DELETE", null);
                                 // The body is read completely before the response is closed in the
                                 // finally block.
@@ -752,8 +743,7 @@ namespace TSAgentService.manager.impl
             }
             catch (Exception e)
             {
-                String ErrMsg = String.Format(TSAConstants.ERR_MSG_FMC_NOTIFY_FAIL, AvailableUserSession.SessionID, Thread.CurrentThread.ManagedThreadId, e.ToString());
-                TSAgentLogger.WriteLog(ErrMsg,EventLogEntryType.Error);
+                TSAgentLogger.WriteLog(String.Format(TSAConstants.ERR_MSG_FMC_NOTIFY_FAIL, AvailableUserSession.SessionID, Thread.CurrentThread.ManagedThreadId, e.ToString()),EventLogEntryType.Error);
             }
         }
 

@@ -360,7 +360,7 @@ namespace TSAgentService.manager.impl
                 // First SESSION_TABLEs
 
                 // Get the first session table entry
-                ptr_outputBufferpacked = (IntPtr)(outputBufferPacked);
+                ptr_outputBufferpacked = outputBufferPacked;
 
                 // Calculate the maximum amount of sessions available
                 int maxNumSessions = TSAgentData.TSAgentServiceConfiguration.MaxUsers + 1;
@@ -478,13 +478,13 @@ namespace TSAgentService.manager.impl
                 // Port Table IPv4s
                 #region
                 int SOURCE_PORT_SIZE = Marshal.SizeOf(typeof(UINT16_TABLE));
-                TSAgentModel.UINT16_TABLE ports_out;
+                UINT16_TABLE ports_out;
                 // Each port table entry is a UINT16_TABLE record followed directly by its proxy
                 // record. The cursor has to step past both before the next entry is read.
                 for (ulong i = 0; i < totalPorts; ++i)
                 {
                     // Parse in each port
-                    ports_out = (TSAgentModel.UINT16_TABLE)Marshal.PtrToStructure(ptr_outputBufferpacked, typeof(TSAgentModel.UINT16_TABLE));
+                    ports_out = (UINT16_TABLE)Marshal.PtrToStructure(ptr_outputBufferpacked, typeof(UINT16_TABLE));
                     ptr_outputBufferpacked += SOURCE_PORT_SIZE;
 
                     ExplicitPort currentPort = new ExplicitPort(ports_out);
@@ -504,7 +504,7 @@ namespace TSAgentService.manager.impl
                 for (ulong i = 0; i < totalPorts; i++)
                 {
                     // Parse in each port
-                    ports_out = (TSAgentModel.UINT16_TABLE)Marshal.PtrToStructure(ptr_outputBufferpacked, typeof(UINT16_TABLE));
+                    ports_out = (UINT16_TABLE)Marshal.PtrToStructure(ptr_outputBufferpacked, typeof(UINT16_TABLE));
                     ptr_outputBufferpacked += SOURCE_PORT_SIZE;
 
                     ExplicitPort currentPort = new ExplicitPort(ports_out);
@@ -524,7 +524,7 @@ namespace TSAgentService.manager.impl
                 for (ulong i = 0; i < totalPorts; ++i)
                 {
                     // Parse in each port
-                    ports_out = (TSAgentModel.UINT16_TABLE)Marshal.PtrToStructure(ptr_outputBufferpacked, typeof(UINT16_TABLE));
+                    ports_out = (UINT16_TABLE)Marshal.PtrToStructure(ptr_outputBufferpacked, typeof(UINT16_TABLE));
                     ptr_outputBufferpacked += SOURCE_PORT_SIZE;
 
                     ExplicitPort currentPort = new ExplicitPort(ports_out);
@@ -626,7 +626,7 @@ namespace TSAgentService.manager.impl
                 ))
                     throw new FatalTSAException(TSAConstants.ERR_MSG_KLD_DRIVER_UPDATE_FAIL);
 
-                TSAgentLogger.WriteLog(string.Format(TSAConstants.INFO_MSG_KLD_DELETE_ALL_SUCCESS), EventLogEntryType.Information);
+                TSAgentLogger.WriteLog(TSAConstants.INFO_MSG_KLD_DELETE_ALL_SUCCESS, EventLogEntryType.Information);
             }
             catch (FatalTSAException e)
             {
@@ -652,7 +652,7 @@ namespace TSAgentService.manager.impl
             List<TSAgentUserSessionInfo> kldDataStructure = null;
             try
             {
-                TSAgentLogger.WriteLog(string.Format(TSAConstants.INFO_MSG_KLD_QUERY_SESSIONS_START), EventLogEntryType.Information);
+                TSAgentLogger.WriteLog(TSAConstants.INFO_MSG_KLD_QUERY_SESSIONS_START, EventLogEntryType.Information);
 
                 /* Call the driver to query the sessions */
                 hdl = KLDRequestHandler.CreateFile(TSADriverWin32.SVDDPROXY_PATH);
@@ -697,7 +697,7 @@ namespace TSAgentService.manager.impl
                 ))
                     throw new FatalTSAException(TSAConstants.ERR_MSG_KLD_DRIVER_UPDATE_FAIL);
 
-                IntPtr ptr_outputBufferpacked = (IntPtr)(outputBufferPacked);
+                IntPtr ptr_outputBufferpacked = outputBufferPacked;
                 kldDataStructure = new List<TSAgentUserSessionInfo>();
 
                 /* Parse in each session */
