@@ -244,7 +244,7 @@ namespace serverapp
         {
             return new FMCManager(TSAgentAppServiceLocator)
             {
-                txtIPAdddress = txtIP,
+                txtIPAddress = txtIP,
                 txtPort = txtPort,
                 txtUserName = txtUserName,
                 txtPassword = txtPassword,

@@ -173,7 +173,7 @@ namespace TsAgent.Manager
                 fmcKey.CreateSubKey(TSAgentModel.TSAConstants.REG_TSA_FMC_TWO).Close();
 
                 //reserving port for control session
-                int controlUsers = Convert.ToInt32(objTSAgentServiceConfiguration.MaxUsers)+1;
+                int controlUsers = objTSAgentServiceConfiguration.MaxUsers + 1;
                 // One extra session is stored for the control session; LoadRegistryData subtracts
                 // it again. Example: 5 user sessions are stored as 6.
                 RegistryRequestHandler.SetRegistry(rootKey, TSAgentModel.TSAConstants.REG_MAX_USERS, controlUsers);
@@ -233,16 +233,15 @@ namespace TsAgent.Manager
                 {
                     var objKey = fmcKey.CreateSubKey(TSAgentModel.TSAConstants.REG_TSA_FMC + "_" + i);
 
-                FMCInfo objFMCTwo = objFMC;
                         // Index 2 is reached only because the counter is advanced for the first
                         // two entries; it is not advanced after index 2, so any further entries
                         // would also land in this subkey.
                         if (i==2){
-                            RegistryRequestHandler.SetRegistry(objKey, TSAgentModel.TSAConstants.REG_IP, objFMCTwo.IPAddress);
-                            RegistryRequestHandler.SetRegistry(objKey, TSAgentModel.TSAConstants.REG_PORT, objFMCTwo.Port);
+                            RegistryRequestHandler.SetRegistry(objKey, TSAgentModel.TSAConstants.REG_IP, objFMC.IPAddress);
+                            RegistryRequestHandler.SetRegistry(objKey, TSAgentModel.TSAConstants.REG_PORT, objFMC.Port);
                             
-                            RegistryRequestHandler.SetRegistry(objKey, TSAgentModel.TSAConstants.REG_CDO_TOKEN, TSAUtils.Encrypt(objFMCTwo.CDOToken, true));
-                            if (objFMCTwo.IsCDOEnalbed)
+                            RegistryRequestHandler.SetRegistry(objKey, TSAgentModel.TSAConstants.REG_CDO_TOKEN, TSAUtils.Encrypt(objFMC.CDOToken, true));
+                            if (objFMC.IsCDOEnalbed)
                             {
                                 RegistryRequestHandler.SetRegistry(objKey, TSAgentModel.TSAConstants.REG_IS_CDO_ENABLED, 1);
                             }
@@ -252,10 +251,10 @@ namespace TsAgent.Manager
                             }
                         }
                         else{
-                            RegistryRequestHandler.SetRegistry(objKey, TSAgentModel.TSAConstants.REG_IP, objFMCTwo.IPAddress);
-                            RegistryRequestHandler.SetRegistry(objKey, TSAgentModel.TSAConstants.REG_PORT, objFMCTwo.Port);
-                            RegistryRequestHandler.SetRegistry(objKey, TSAgentModel.TSAConstants.REG_USERNAME, objFMCTwo.Username);
-                            RegistryRequestHandler.SetRegistry(objKey, TSAgentModel.TSAConstants.REG_PASSWORD, TSAUtils.Encrypt(objFMCTwo.Password, true));
+                            RegistryRequestHandler.SetRegistry(objKey, TSAgentModel.TSAConstants.REG_IP, objFMC.IPAddress);
+                            RegistryRequestHandler.SetRegistry(objKey, TSAgentModel.TSAConstants.REG_PORT, objFMC.Port);
+                            RegistryRequestHandler.SetRegistry(objKey, TSAgentModel.TSAConstants.REG_USERNAME, objFMC.Username);
+                            RegistryRequestHandler.SetRegistry(objKey, TSAgentModel.TSAConstants.REG_PASSWORD, TSAUtils.Encrypt(objFMC.Password, true));
                             i++;
                         }
                         objKey.Close();
@@ -269,9 +268,9 @@ namespace TsAgent.Manager
                 fmc0.Close();
                 fmc1.Close();
             }
-            catch (Exception error1)
+            catch (Exception ex)
             {
-                error = error1.Message;
+                error = ex.Message;
             }
             return error;
         }

@@ -20,7 +20,7 @@ namespace TsAgent.Manager
     internal class FMCManager
     {
 
-        public TextBox txtIPAdddress { get; set; }
+        public TextBox txtIPAddress { get; set; }
 
         public TextBox txtPort { get; set; }
 
@@ -50,7 +50,7 @@ namespace TsAgent.Manager
 
             // Every validator runs even after one fails, so all invalid fields get an error marker
             // at once.
-            if (validationObj.ValidateHostAddress(txtIPAdddress, errorProvider) == false)
+            if (validationObj.ValidateHostAddress(txtIPAddress, errorProvider) == false)
             {
                 validation = false;
             }
@@ -73,7 +73,7 @@ namespace TsAgent.Manager
                 btnShowConnect.Image = Resources.Loader;
                 // Runs on the calling thread, so the form does not respond until the request
                 // finishes.
-                var result = ConnectFMC(txtIPAdddress.Text, txtPort.Text, txtUserName.Text, txtPassword.Text);
+                var result = ConnectFMC(txtIPAddress.Text, txtPort.Text, txtUserName.Text, txtPassword.Text);
                 if (!result.Equals(""))
                 {
                     btnShowConnect.Image = Resources.Error_Icon;
@@ -86,7 +86,7 @@ namespace TsAgent.Manager
                     btnShowConnect.Image = Resources.Success_Icon;
                     btnConnect.Image = Resources.Connect_Button;
                     MessageBox.Show(TSAgentModel.TSAConstants.INFO_FMC_SUCCESS_MSG, TSAgentModel.TSAConstants.MSG_TYPE_CONFIRM);
-                    toolTip.SetToolTip(btnShowConnect, string.Format(TSAgentModel.TSAConstants.INFO_FMC_SUCCESS_MSG));
+                    toolTip.SetToolTip(btnShowConnect, TSAgentModel.TSAConstants.INFO_FMC_SUCCESS_MSG);
                 }
             }
         }
@@ -131,9 +131,9 @@ namespace TsAgent.Manager
                     // A failed parse, including an empty body from a non-protocol error, falls
                     // back to the generic failure text.
                     var error = TSAUtils.DeserializeJSon<FMCError>(exceptionMessage);
-                    foreach (var temp in error.error.messages)
+                    foreach (var message in error.error.messages)
                     {
-                        result += temp.description;
+                        result += message.description;
                     }
                 }
                 catch (Exception)
@@ -141,7 +141,7 @@ namespace TsAgent.Manager
                     result = TSAgentModel.TSAConstants.INFO_FMC_CONN_FAILURE;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 result = TSAgentModel.TSAConstants.INFO_FMC_CONN_FAILURE;
             }
@@ -188,7 +188,7 @@ namespace TsAgent.Manager
             var validation = true;
             var validationObj = new Validation();
 
-            if (validationObj.ValidateHostAddress(txtIPAdddress, errorProvider) == false)
+            if (validationObj.ValidateHostAddress(txtIPAddress, errorProvider) == false)
             {
                 validation = false;
             }
@@ -204,9 +204,8 @@ namespace TsAgent.Manager
             if (validation)
             {
                 btnShowConnect.Visible = true;
-                var result = "";
                 btnShowConnect.Image = Resources.Loader;
-                result = ValidateCDOFMC(txtIPAdddress.Text, txtPort.Text, txtCDOToken.Text);
+                var result = ValidateCDOFMC(txtIPAddress.Text, txtPort.Text, txtCDOToken.Text);
                 if (!result.Equals(""))
                 {
                     btnShowConnect.Image = Resources.Error_Icon;
@@ -219,7 +218,7 @@ namespace TsAgent.Manager
                     btnShowConnect.Image = Resources.Success_Icon;
                     btnConnect.Image = Resources.Connect_Button;
                     MessageBox.Show(TSAgentModel.TSAConstants.INFO_CLOUD_FMC_SUCCESS_MSG, TSAgentModel.TSAConstants.MSG_TYPE_CONFIRM);
-                    toolTip.SetToolTip(btnShowConnect, string.Format(TSAgentModel.TSAConstants.INFO_CLOUD_FMC_SUCCESS_MSG));
+                    toolTip.SetToolTip(btnShowConnect, TSAgentModel.TSAConstants.INFO_CLOUD_FMC_SUCCESS_MSG);
                 }
             }
         }
@@ -245,12 +244,12 @@ namespace TsAgent.Manager
             }
             catch (WebException e)
             {
-                System.Net.Sockets.SocketException inex = e.InnerException as System.Net.Sockets.SocketException;
-                if (inex != null)
+                System.Net.Sockets.SocketException socketException = e.InnerException as System.Net.Sockets.SocketException;
+                if (socketException != null)
                 {
                     // The socket error name is set first, but the JSON parse below always replaces
                     // it, either with the server's descriptions or with the generic text.
-                    result = inex.SocketErrorCode.ToString();
+                    result = socketException.SocketErrorCode.ToString();
                 }
                 var exceptionMessage = "";
                 if (e.Status == WebExceptionStatus.ProtocolError)
@@ -263,9 +262,9 @@ namespace TsAgent.Manager
                 try
                 {
                     var error = TSAUtils.DeserializeJSon<FMCError>(exceptionMessage);
-                    foreach (var temp in error.error.messages)
+                    foreach (var message in error.error.messages)
                     {
-                        result += temp.description;
+                        result += message.description;
                     }
                 }
                 catch (Exception)
@@ -273,7 +272,7 @@ namespace TsAgent.Manager
                     result = TSAgentModel.TSAConstants.INFO_FMC_CONN_FAILURE;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 result = TSAgentModel.TSAConstants.INFO_FMC_CONN_FAILURE;
             }

@@ -40,19 +40,19 @@ namespace TsAgent.Manager
         private int DropDownWidth(ComboBox myCombo)
         {
             int maxWidth = 0;
-            int temp = 0;
-            var label1 = new Label();
+            int width = 0;
+            var label = new Label();
             foreach (var obj in myCombo.Items)
             {
-                label1.Text = myCombo.GetItemText(obj);
-                temp = label1.PreferredWidth;
-                if (temp > maxWidth)
+                label.Text = myCombo.GetItemText(obj);
+                width = label.PreferredWidth;
+                if (width > maxWidth)
                 {
-                    maxWidth = temp;
+                    maxWidth = width;
                 }
 
             }
-            label1.Dispose();
+            label.Dispose();
             return maxWidth;
         }
 

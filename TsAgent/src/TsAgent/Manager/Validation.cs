@@ -189,7 +189,7 @@ namespace TsAgent.Manager
                 endRange = startRange + range - 1;
             }
 
-            // Set ene range textbox
+            // Set end range textbox
             txtEndRange.Text = endRange.ToString();
 
             // Validation for end port range
@@ -210,22 +210,22 @@ namespace TsAgent.Manager
         /// </summary>
         /// <param name="comboBox"></param>
         /// <param name="message"></param>
-        /// <param name="errorProvider1"></param>
+        /// <param name="errorProvider"></param>
         /// <returns></returns>
-        public bool ComboBoxValidation(ComboBox comboBox, string message, ErrorProvider errorProvider1)
+        public bool ComboBoxValidation(ComboBox comboBox, string message, ErrorProvider errorProvider)
         {
             bool comboEmpty = false;
             // Returns true when the list is empty. Focus moves to the box so the user lands on it.
             if (comboBox.Items.Count == 0)
             {
-                errorProvider1.SetError(comboBox, message);
+                errorProvider.SetError(comboBox, message);
                 comboBox.Focus();
                 comboBox.BackColor = Color.Red;
                 comboEmpty = true;
             }
             else
             {
-                errorProvider1.SetError(comboBox, "");
+                errorProvider.SetError(comboBox, "");
                 comboBox.BackColor = Color.White;
             }
             return comboEmpty;
@@ -316,30 +316,30 @@ namespace TsAgent.Manager
         /// <param name="errorProvider"></param>
         /// <param name="txtMaxUser"></param>
         /// <returns></returns>
-        public bool ValidationForMaxUsers(ErrorProvider errorProvider1, TextBox txtMaxUser)
+        public bool ValidationForMaxUsers(ErrorProvider errorProvider, TextBox txtMaxUser)
         {
             // Returns true when valid, unlike the range and overlap checks. Accepted counts run
             // from 1 to MAX_USER_SESSION_COUNT inclusive.
             if (txtMaxUser.Text.Trim() == "")
             {
-                SetMessage(errorProvider1, txtMaxUser, TSAConstants.INFO_MSG_MAX_USER_SESSIONS);
+                SetMessage(errorProvider, txtMaxUser, TSAConstants.INFO_MSG_MAX_USER_SESSIONS);
                 return false;
             }
             if (CheckNumber(txtMaxUser.Text))
             {
                 if (Convert.ToInt32(txtMaxUser.Text) < 1 || Convert.ToInt32(txtMaxUser.Text) > TSAConstants.MAX_USER_SESSION_COUNT)
                 {
-                    SetMessage(errorProvider1, txtMaxUser, string.Format(TSAConstants.INFO_MSG_MAX_ALLOWED_USER_SESSION, TSAConstants.MAX_USER_SESSION_COUNT));
+                    SetMessage(errorProvider, txtMaxUser, string.Format(TSAConstants.INFO_MSG_MAX_ALLOWED_USER_SESSION, TSAConstants.MAX_USER_SESSION_COUNT));
                     return false;
                 }
             }
             else
             {
                 // Non-numeric text gets the same range message as an out-of-range count.
-                SetMessage(errorProvider1, txtMaxUser, string.Format(TSAConstants.INFO_MSG_MAX_ALLOWED_USER_SESSION, TSAConstants.MAX_USER_SESSION_COUNT));
+                SetMessage(errorProvider, txtMaxUser, string.Format(TSAConstants.INFO_MSG_MAX_ALLOWED_USER_SESSION, TSAConstants.MAX_USER_SESSION_COUNT));
                 return false;
             }
-            SetMessage(errorProvider1, txtMaxUser, "");
+            SetMessage(errorProvider, txtMaxUser, "");
             return true;
         }
 
