@@ -22,7 +22,7 @@ namespace TSAgentModel
         /// out until addIPv4 or addIPv6 has run. An empty value read back gives null.
         /// </summary>
         [XmlElement(ElementName = "IPAddress")]
-        public String MasterIPForXml
+        public String IPAddressForXml
         {
             get => ipAddress?.ToString();
             set => ipAddress = String.IsNullOrEmpty(value) ? null : IPAddress.Parse(value);

@@ -31,7 +31,7 @@ namespace TSAgentModel
         /// out. An empty value read back gives null.
         /// </summary>
         [XmlElement(ElementName = "IPAddress")]
-        public String MasterIPForXml
+        public String IPAddressForXml
         {
             get => ipAddress?.ToString();
             set => ipAddress = String.IsNullOrEmpty(value) ? null : IPAddress.Parse(value);
