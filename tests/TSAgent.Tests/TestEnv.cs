@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net.NetworkInformation;
 
 namespace TSAgent.Tests
 {
@@ -20,6 +21,10 @@ namespace TSAgent.Tests
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Temp, "registry"));
             Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(Temp, "eventlog"));
             Environment.SetEnvironmentVariable("TSA_CMD_STATE", Path.Combine(Temp, "cmd"));
+            // Mono closes its address-change socket when the last handler is removed (the service's
+            // OnStop), and its finalizer later closes the same descriptor number again, by then
+            // another test's socket or file. A handler held for the whole run keeps the socket open.
+            NetworkChange.NetworkAddressChanged += (sender, e) => { };
         }
 
         /// <summary>Runs the static set-up once; every test class calls it first.</summary>
